@@ -1,0 +1,519 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+
+namespace Converter
+{
+    public partial class Form1 : Form
+    {
+
+        string _FileName = "";
+        string _FilePath = "";
+        string _FileType = "";
+        public Form1()
+        {
+            InitializeComponent();
+            btnBrowse.Click += BtnBrowse_Click;
+            btnExport.Click += BtnExport_Click;
+        }
+
+        private void BtnBrowse_Click(object sender, EventArgs e)
+        {
+            OpenFileDialog();
+        }
+
+        private void BtnExport_Click(object sender, EventArgs e)
+        {
+            if (!_FileName.Equals("") && !_FilePath.Equals("") && !_FileType.Equals(""))
+            {
+                switch (_FileType)
+                {
+                    case "NIKON_RAW":
+                        Read_Nikon_Raw();
+                        break;
+                    case "SDR33":
+                        Read_SDR33();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else 
+            {
+                MessageBox.Show("Please select file to export");
+                OpenFileDialog();
+            }
+
+        }
+
+
+        private void Read_SDR33()
+        {
+
+            var section = new List<string>();
+            var sectionList = new List<List<string>>();
+
+            try
+            {
+
+                StreamReader streamReader = new StreamReader(_FilePath);
+                string line = streamReader.ReadLine();
+                while (line != null)
+                {
+                    if (line.Substring(0,2).Trim() == "07")
+                    {
+                        if (section.Count() > 0)
+                        {
+                            sectionList.Add(section);
+                            section = new List<string>();
+                        }
+                        section.Add(line);
+                    }
+                    else
+                    {
+                        if (section.Count() > 0)
+                        {
+                            if (line.Substring(0, 4).Trim() == "09F1" || line.Substring(0, 4).Trim() == "09F2")
+                                section.Add(line);
+                        }
+                    }
+                    line = streamReader.ReadLine();
+                }
+
+                //last
+                if (section.Count() > 0)
+                {
+                    sectionList.Add(section);
+                    section = new List<string>();
+                }
+
+                streamReader.Close();
+
+                float sd = 0;
+                var ListX = new List<TField>();
+
+                foreach (var group in sectionList)
+                {
+                    var rowheader = Split(group[0].Substring(4), 16);
+
+                    for (int i = 1; i < group.Count(); i++)
+                    {
+                        var rowData = Split(group[i].Substring(4), 16);
+                        //Station
+                        string station = group[i].Substring(84, group[i].Length - 84);
+                        station = station.Trim();
+
+
+                        //Vertical
+                        int HasChar = Regex.Matches(station, @"[a-zA-Z]").Count;
+
+                        string[] A = null;
+                        string Vertical = "";
+                        string VerticalUnit = "";
+
+                        if (HasChar > 0)
+                        {
+                            A = station.Split();
+                            if (A.Length > 1)
+                            {
+                                Vertical = A[0];
+                                VerticalUnit = A[1];
+                            }
+                            else
+                            {
+                                Vertical = "";
+                                VerticalUnit = A[0];
+                            }
+                        }
+
+                        // Slope dist 
+                        if (rowData.ElementAt(1) != rowheader.ElementAt(1))
+                        {
+                            sd = Regex.Replace(rowData.ElementAt(2), @"\s", "").Equals("") ? sd : float.Parse(Regex.Replace(rowData.ElementAt(2), @"\s", ""));
+                            //From
+                            string from = group[0].Substring(52, group[0].Length - 52);
+                            //value
+                            TField tField = new TField()
+                            {
+                                F1 = Regex.Replace(rowheader.ElementAt(0), @"\s", ""),
+                                F2 = Regex.Replace(rowheader.ElementAt(1), @"\s", ""),
+                                F3 = Regex.Replace(from, @"\s", ""),
+                                F4 = "",
+                                F5 = Regex.Replace(rowData.ElementAt(1), @"\s", ""),
+                                F6 = Convert2DecimalAndFaceSDR(float.Parse(Regex.Replace(rowData.ElementAt(4), @"\s", "")), group[i].Substring(0,4)),
+                                F7 = Convert2CalcHDSDR(sd, float.Parse(Regex.Replace(rowData.ElementAt(3), @"\s", ""))),
+                                F8 = Vertical,
+                                F9 = VerticalUnit
+                            };
+
+                            ListX.Add(tField);
+                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8}", tField.F1, tField.F2, tField.F3, tField.F4, tField.F5, tField.F6, tField.F7, tField.F8, tField.F9);
+                        }
+
+                    }
+
+                }
+
+                var groupBy = (from g in ListX group g by new { g.F1, g.F2, g.F3, g.F5 }
+                               into s
+                               select new
+                               {
+                                   s.Key.F1,
+                                   s.Key.F2,
+                                   F3 = string.IsNullOrEmpty(s.Key.F3) ? "0.00" : s.Key.F3,
+                                   F4 = "",
+                                   s.Key.F5,
+                                   F6 = s.Average(a => a.F6),
+                                   F7 = s.Average(a => a.F7),
+                                   F8 = (from i in ListX where i.F1.Equals(s.Key.F1) && i.F2.Equals(s.Key.F2) && i.F3.Equals(s.Key.F3) && i.F5.Equals(s.Key.F5) && i.F8 != "" select i.F8).FirstOrDefault(),
+                                   F9 = (from i in ListX where i.F1.Equals(s.Key.F1) && i.F2.Equals(s.Key.F2) && i.F3.Equals(s.Key.F3) && i.F5.Equals(s.Key.F5) && i.F9 != "" select i.F9).FirstOrDefault()
+                               }).ToList();
+
+                SaveFileDialog save = new SaveFileDialog();
+                save.Filter = "csv file (*.csv)|*.csv";
+                save.FilterIndex = 1;
+                save.RestoreDirectory = true;
+                if (save.ShowDialog() == DialogResult.OK)
+                {
+                    using (StreamWriter wr = new StreamWriter(save.FileName, false))
+                    {
+                        foreach (var row in groupBy.ToList())
+                        {
+                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.F1, row.F2, row.F3, row.F4, row.F5, DDtoDMS(row.F6), Math.Round(row.F7, 3), row.F8, row.F9);
+                            wr.WriteLine(row.F1 + "," + row.F2 + "," + DDtoDMS(double.Parse(row.F3)) + "," + row.F4 + "," + row.F5 + "," + DDtoDMS(row.F6) + "," + Math.Round(row.F7, 3) + "," + row.F8 + "," + row.F9);
+                        }
+
+                    }
+                    MessageBox.Show("Result(s) successfully exported at \n" + save.FileName);
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Exception: " + ex.Message);
+            }
+            finally
+            {
+                Console.WriteLine("Executing finally block.");
+            }
+        }
+
+        IEnumerable<string> Split(string str, int chunkSize)
+        {
+            return Enumerable.Range(0, str.Length / chunkSize).Select(i => str.Substring(i * chunkSize, chunkSize));
+        }
+
+        int CountIEnumerable(IEnumerable<string> source)
+        {
+            int count = 0;
+            foreach (string _ in source) count++;
+            return count;
+        }
+
+        private void Read_Nikon_Raw()
+        {
+            var section = new List<string>();
+            var sectionList = new List<List<string>>();
+
+            try
+            {
+                StreamReader streamReader = new StreamReader(_FilePath);
+                string line = streamReader.ReadLine();
+                while (line != null)
+                {
+                    if (line.Substring(0, 2).Trim() == "ST")
+                    {
+                        if (section.Count() > 0)
+                        {
+                            sectionList.Add(section);
+                            section = new List<string>();
+                        }
+                        section.Add(line);
+                    }
+                    else
+                    {
+                        if (section.Count() > 0)
+                        {
+                            if (line.Substring(0, 2).Trim() == "SS" || line.Substring(0, 2).Trim() == "CP")
+                                section.Add(line);
+                        }
+                    }
+                    line = streamReader.ReadLine();
+                }
+                //last
+                if (section.Count() > 0)
+                {
+                    sectionList.Add(section);
+                    section = new List<string>();
+                }
+
+                streamReader.Close();
+
+                var ListX = new List<TField>();
+
+                foreach (var row in sectionList)
+                {
+                    string[] arrHeader = row[0].Split(',');
+
+                    for (int i = 1; i < row.Count(); i++)
+                    {
+                        string[] arrData = row[i].Split(',');
+                        //Station
+                        string station = arrData[arrData.Length - 1];
+
+                        //Vertical
+                        int HasChar = Regex.Matches(station, @"[a-zA-Z]").Count;
+
+                        string[] A = null;
+                        string Vertical = "";
+                        string VerticalUnit = "";
+                        if (HasChar > 0)
+                        {
+                            A = station.Split();
+                            if (A.Length > 1)
+                            {
+                                Vertical = A[0];
+                                VerticalUnit = A[1];
+                            }
+                            else
+                            {
+                                Vertical = "";
+                                VerticalUnit = A[0];
+                            }
+                        }
+
+                        if (arrData[1] != arrHeader[3])
+                        {
+                            //value
+                            TField tField = new TField()
+                            {
+                                F1 = arrHeader[1],
+                                F2 = arrHeader[3],
+                                F3 = arrHeader[7],
+                                F4 = "",
+                                F5 = arrData[1],
+                                F6 = Convert2DecimalAndFaceRaw(arrData[0].Equals("SS") ? arrData[4] : arrData[5], arrData[0].Equals("SS") ? arrData[5] : arrData[6]),
+                                F7 = Convert2DecimalAndCalcHDRaw(float.Parse(arrData[0].Equals("SS") ? arrData[3] : arrData[4]), arrData[0].Equals("SS") ? arrData[5] : arrData[6]),
+                                F8 = Vertical,
+                                F9 = VerticalUnit
+                            };
+                            ListX.Add(tField);
+                        }
+                    }
+                }
+
+                var groupBy = (from g in ListX
+                               group g by new { g.F1, g.F2, g.F3, g.F5, g.F8, g.F9 }
+                               into s
+                               select new
+                               {
+                                   s.Key.F1,
+                                   s.Key.F2,
+                                   s.Key.F3,
+                                   F4 = "",
+                                   s.Key.F5,
+                                   F6 = s.Average(a => a.F6),
+                                   F7 = s.Average(a => a.F7),
+                                   s.Key.F8,
+                                   s.Key.F9
+                               }).ToList();
+
+                SaveFileDialog save = new SaveFileDialog();
+                save.Filter = "csv file (*.csv)|*.csv";
+                save.FilterIndex = 1;
+                save.RestoreDirectory = true;
+                if (save.ShowDialog() == DialogResult.OK)
+                {
+                    using (StreamWriter wr = new StreamWriter(save.FileName, false))
+                    {
+                        foreach (var row in groupBy.ToList())
+                        {
+                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.F1, row.F2, row.F3, row.F4, row.F5, DDtoDMS(row.F6), Math.Round(row.F7, 3), row.F8, row.F9);
+                            wr.WriteLine(row.F1 + "," + row.F2 + "," + string.Format("{0:0.0000}", double.Parse(row.F3)) + "," + row.F4 + "," + row.F5 + "," + DDtoDMS(row.F6) + "," + Math.Round(row.F7, 3) + "," + row.F8 + "," + row.F9);
+                        }
+
+                    }
+                    MessageBox.Show("Result(s) successfully exported at \n" + save.FileName);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Exception: " + ex.Message);
+            }
+            finally
+            {
+                Console.WriteLine("Executing finally block.");
+            }
+        }
+
+        public float Convert2CalcHDSDR(float SD, float VA)
+        {
+
+            float DEGtoRad = DegreeToRadian(VA);
+            float result = (DEGtoRad * SD);
+            result = result < 0 ? (result * -1) : result;
+            return result;
+        }
+
+        public float Convert2DecimalAndCalcHDRaw(float SD, string vva)
+        {
+
+            int b = int.Parse(GetUntilOrEmpty(vva, "."));
+            string strb = vva.Substring(b.ToString().Length + 1, 2);
+            string stra = vva.Substring(b.ToString().Length + 3, vva.Length - (b.ToString().Length + 3));
+
+            if (stra.Length > 2)
+            {
+                string inta = stra.Substring(0, 2);
+                if (int.Parse(stra.Substring(2, 1)) > 4)
+                {
+                    inta = (int.Parse(inta) + 1).ToString();
+                }
+                stra = inta;
+            }
+
+            float VA = b + (float.Parse(strb) / 60) + (float.Parse(stra) / 3600);
+            float DEGtoRad = DegreeToRadian(VA);
+            float result = (DEGtoRad * SD);
+            result = result < 0 ? (result * -1) : result;
+            return result;
+        }
+
+        public float DegreeToRadian(float angle)
+        {
+            return Convert.ToSingle(Math.Sin((Math.PI * angle) / 180.0));
+        }
+
+        public float Convert2DecimalAndFaceSDR(float ha, string face)
+        {
+            if (face.Equals("09F2"))
+            {
+                ha = ha - 180;
+                if (ha < 0)
+                {
+                    ha = (ha + 360);
+                }
+            }
+            return ha;
+        }
+        public float Convert2DecimalAndFaceRaw(string fwdbrg, string va)
+        {
+
+            int a = int.Parse(GetUntilOrEmpty(fwdbrg, "."));
+            string strb = fwdbrg.Substring(a.ToString().Length + 1, 2);
+            string stra = fwdbrg.Substring(a.ToString().Length + 3, fwdbrg.Length - (a.ToString().Length + 3));
+
+            if (stra.Length > 2)
+            {
+                string inta = stra.Substring(0, 2);
+                if (int.Parse(stra.Substring(2, 1)) > 4)
+                {
+                    inta = (int.Parse(inta) + 1).ToString();
+                }
+                stra = inta;
+            }
+
+            float fwdbrgn = a + (float.Parse(strb) / 60) + (float.Parse(stra) / 3600);
+            if (float.Parse(va) >= 180 && float.Parse(va) <= 360)
+            {
+                fwdbrgn = fwdbrgn - 180;
+                if (fwdbrgn < 0)
+                {
+                    fwdbrgn = (fwdbrgn + 360);
+                }
+            }
+            return fwdbrgn;
+
+        }
+
+
+        public string GetUntilOrEmpty(string text, string stopAt = ".")
+        {
+            if (!String.IsNullOrWhiteSpace(text))
+            {
+                int charLocation = text.IndexOf(stopAt, StringComparison.Ordinal);
+
+                if (charLocation > 0)
+                {
+                    return text.Substring(0, charLocation);
+                }
+            }
+
+            return String.Empty;
+        }
+
+        public static string DDtoDMS(double coordinate)
+        {
+            coordinate = Math.Abs(coordinate);
+            double intDegrees = Math.Floor(coordinate);
+            coordinate = coordinate - intDegrees;
+            coordinate = coordinate * 60;
+            double intMinutes = Math.Floor(coordinate);
+            coordinate = coordinate - intMinutes;
+            coordinate = coordinate * 60;
+            double intSeconds = Math.Round(coordinate);
+
+            char padingCharDegrees; char.TryParse("0", out padingCharDegrees);
+            if (intSeconds >= 60) { intMinutes++; intSeconds = 0; }
+            if (intMinutes >= 60) { intDegrees++; intMinutes = 0; }
+            string sDegrees = intDegrees.ToString();
+            string sMinutes = intMinutes.ToString().PadLeft(2, padingCharDegrees);
+            string sSeconds = intSeconds.ToString().PadLeft(2, padingCharDegrees);
+            return String.Format(@"{0}.{1}{2}", sDegrees, sMinutes, sSeconds);
+        }
+
+        public class TField
+        {
+            public string F1 { get; set; }
+            public string F2 { get; set; }
+            public string F3 { get; set; }
+            public string F4 { get; set; }
+            public string F5 { get; set; }
+            public float F6 { get; set; }
+            public float F7 { get; set; }
+            public string F8 { get; set; }
+            public string F9 { get; set; }
+        }
+
+        private void OpenFileDialog()
+        {
+            OpenFileDialog open = new OpenFileDialog();
+            open.InitialDirectory = "c:\\";
+            open.Filter = "Nikon Raw File (*.RAW)|*.RAW|SDR 33 File (*.SDR)|*.SDR";
+            open.FilterIndex = 1;
+            open.RestoreDirectory = true;
+            if (open.ShowDialog() == DialogResult.OK)
+            {
+                if (open != null)
+                {
+                    lblSource.Text = open.SafeFileName;
+                    _FileName = open.SafeFileName;
+                    _FilePath = open.FileName;
+                    switch (open.FilterIndex)
+                    {
+                        case 1: //Nikon Raw
+                            lblFormatType.Text = "Nikon Raw File";
+                            _FileType = "NIKON_RAW";
+                            break;
+                        case 2: // SDR 33 
+                            lblFormatType.Text = "SDR 33 File";
+                            _FileType = "SDR33";
+                            break;
+                        default:
+                            break;
+                    }
+                }
+                else
+                {
+                    MessageBox.Show("File Not Found");
+                }
+            }
+        }
+    }
+}
