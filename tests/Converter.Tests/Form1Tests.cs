@@ -89,6 +89,15 @@ namespace Converter.Tests
             return path;
         }
 
+        // Browses to the file with the filter given, exports it and returns the CSV lines written.
+        string[] Export(string source, int filterIndex)
+        {
+            var csv = Path.Combine(dir, "out.csv");
+            Run(f => { Press(f, "btnBrowse"); Press(f, "btnExport"); }, Pick(source, filterIndex, "Open"), Pick(csv, 1, "Save"), Ok);
+            Assert.Equal(new[] { "Result(s) successfully exported at \n" + csv }, messages);
+            return File.ReadAllLines(csv);
+        }
+
         [Fact]
         public void Browse_shows_the_file_name_and_the_format_chosen()
         {
@@ -108,10 +117,7 @@ namespace Converter.Tests
                 "SS,3,1.500,30.456,45.3015,89.3000,10:01:00,1.25 BM",       // face 1 and
                 "SS,3,1.500,30.458,225.3015,270.3000,10:02:00,1.25 BM",     // face 2 average into one line
                 "CP,4,,1.500,40.000,90.0000,88.0000,10:03:00,PEG");
-            var csv = Path.Combine(dir, "raw.csv");
-            Run(f => { Press(f, "btnBrowse"); Press(f, "btnExport"); }, Pick(raw, 1, "Open"), Pick(csv, 1, "Save"), Ok);
-            Assert.Equal(new[] { "1,2,0.0000,,3,45.3015,30.456,1.25,BM", "1,2,0.0000,,4,90.0000,39.976,,PEG" }, File.ReadAllLines(csv));
-            Assert.Equal(new[] { "Result(s) successfully exported at \n" + csv }, messages);
+            Assert.Equal(new[] { "1,2,0.0000,,3,45.3015,30.456,1.25,BM", "1,2,0.0000,,4,90.0000,39.976,,PEG" }, Export(raw, 1));
         }
 
         static string Sdr(string type, params string[] fields)
@@ -128,19 +134,14 @@ namespace Converter.Tests
                 Sdr("09F1", "1", "2", "25.123", "90.0000", "10.5000"),                // backsight: left out
                 Sdr("09F1", "1", "3", "30.456", "89.5000", "200.0000") + "1.25 BM",
                 Sdr("09F2", "1", "3", "", "270.5000", "20.0000") + "1.25 BM");       // blank distance: the previous one; turned below 0
-            var csv = Path.Combine(dir, "sdr.csv");
-            Run(f => { Press(f, "btnBrowse"); Press(f, "btnExport"); }, Pick(sdr, 2, "Open"), Pick(csv, 1, "Save"), Ok);
-            Assert.Equal(new[] { "1,2,10.3000,,3,200.0000,30.455,1.25,BM" }, File.ReadAllLines(csv));
-            Assert.Equal(new[] { "Result(s) successfully exported at \n" + csv }, messages);
+            Assert.Equal(new[] { "1,2,10.3000,,3,200.0000,30.455,1.25,BM" }, Export(sdr, 2));
         }
 
         [Fact]
         public void Export_with_no_file_asks_for_one()
         {
-            var opened = false;
-            Run(f => Press(f, "btnExport"), Ok, dialog => { opened = true; Click(dialog, "Cancel"); });
+            Run(f => Press(f, "btnExport"), Ok, dialog => Click(dialog, "Cancel"));   // Run fails if the Open dialog never comes
             Assert.Equal(new[] { "Please select file to export" }, messages);
-            Assert.True(opened);
         }
     }
 
