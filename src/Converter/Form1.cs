@@ -355,8 +355,8 @@ namespace Converter
         public float Convert2CalcHDSDR(float SD, float VA)
         {
 
-            float DEGtoRad = DegreeToRadian(VA);
-            float result = (DEGtoRad * SD);
+            float sinVA = SinOfDegrees(VA);
+            float result = (sinVA * SD);
             result = result < 0 ? (result * -1) : result;
             return result;
         }
@@ -379,13 +379,13 @@ namespace Converter
             }
 
             float VA = b + (float.Parse(strb) / 60) + (float.Parse(stra) / 3600);
-            float DEGtoRad = DegreeToRadian(VA);
-            float result = (DEGtoRad * SD);
+            float sinVA = SinOfDegrees(VA);
+            float result = (sinVA * SD);
             result = result < 0 ? (result * -1) : result;
             return result;
         }
 
-        public float DegreeToRadian(float angle)
+        public float SinOfDegrees(float angle)
         {
             return Convert.ToSingle(Math.Sin((Math.PI * angle) / 180.0));
         }
