@@ -94,7 +94,7 @@ namespace Converter
                 streamReader.Close();
 
                 float sd = 0;
-                var ListX = new List<TField>();
+                var fieldList = new List<TField>();
 
                 foreach (var group in sectionList)
                 {
@@ -139,38 +139,38 @@ namespace Converter
                             //value
                             TField tField = new TField()
                             {
-                                F1 = Regex.Replace(rowheader.ElementAt(0), @"\s", ""),
-                                F2 = Regex.Replace(rowheader.ElementAt(1), @"\s", ""),
-                                F3 = Regex.Replace(from, @"\s", ""),
-                                F4 = "",
-                                F5 = Regex.Replace(rowData.ElementAt(1), @"\s", ""),
-                                F6 = Convert2DecimalAndFaceSDR(float.Parse(Regex.Replace(rowData.ElementAt(4), @"\s", "")), group[i].Substring(0,4)),
-                                F7 = Convert2CalcHDSDR(sd, float.Parse(Regex.Replace(rowData.ElementAt(3), @"\s", ""))),
-                                F8 = Vertical,
-                                F9 = VerticalUnit
+                                Station = Regex.Replace(rowheader.ElementAt(0), @"\s", ""),
+                                Backsight = Regex.Replace(rowheader.ElementAt(1), @"\s", ""),
+                                From = Regex.Replace(from, @"\s", ""),
+                                Blank = "",
+                                Target = Regex.Replace(rowData.ElementAt(1), @"\s", ""),
+                                HorizontalAngle = Convert2DecimalAndFaceSDR(float.Parse(Regex.Replace(rowData.ElementAt(4), @"\s", "")), group[i].Substring(0,4)),
+                                HorizontalDistance = Convert2CalcHDSDR(sd, float.Parse(Regex.Replace(rowData.ElementAt(3), @"\s", ""))),
+                                Vertical = Vertical,
+                                VerticalUnit = VerticalUnit
                             };
 
-                            ListX.Add(tField);
-                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8}", tField.F1, tField.F2, tField.F3, tField.F4, tField.F5, tField.F6, tField.F7, tField.F8, tField.F9);
+                            fieldList.Add(tField);
+                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8}", tField.Station, tField.Backsight, tField.From, tField.Blank, tField.Target, tField.HorizontalAngle, tField.HorizontalDistance, tField.Vertical, tField.VerticalUnit);
                         }
 
                     }
 
                 }
 
-                var groupBy = (from g in ListX group g by new { g.F1, g.F2, g.F3, g.F5 }
+                var groupBy = (from g in fieldList group g by new { g.Station, g.Backsight, g.From, g.Target }
                                into s
                                select new
                                {
-                                   s.Key.F1,
-                                   s.Key.F2,
-                                   F3 = string.IsNullOrEmpty(s.Key.F3) ? "0.00" : s.Key.F3,
-                                   F4 = "",
-                                   s.Key.F5,
-                                   F6 = s.Average(a => a.F6),
-                                   F7 = s.Average(a => a.F7),
-                                   F8 = (from i in ListX where i.F1.Equals(s.Key.F1) && i.F2.Equals(s.Key.F2) && i.F3.Equals(s.Key.F3) && i.F5.Equals(s.Key.F5) && i.F8 != "" select i.F8).FirstOrDefault(),
-                                   F9 = (from i in ListX where i.F1.Equals(s.Key.F1) && i.F2.Equals(s.Key.F2) && i.F3.Equals(s.Key.F3) && i.F5.Equals(s.Key.F5) && i.F9 != "" select i.F9).FirstOrDefault()
+                                   s.Key.Station,
+                                   s.Key.Backsight,
+                                   From = string.IsNullOrEmpty(s.Key.From) ? "0.00" : s.Key.From,
+                                   Blank = "",
+                                   s.Key.Target,
+                                   HorizontalAngle = s.Average(a => a.HorizontalAngle),
+                                   HorizontalDistance = s.Average(a => a.HorizontalDistance),
+                                   Vertical = (from i in fieldList where i.Station.Equals(s.Key.Station) && i.Backsight.Equals(s.Key.Backsight) && i.From.Equals(s.Key.From) && i.Target.Equals(s.Key.Target) && i.Vertical != "" select i.Vertical).FirstOrDefault(),
+                                   VerticalUnit = (from i in fieldList where i.Station.Equals(s.Key.Station) && i.Backsight.Equals(s.Key.Backsight) && i.From.Equals(s.Key.From) && i.Target.Equals(s.Key.Target) && i.VerticalUnit != "" select i.VerticalUnit).FirstOrDefault()
                                }).ToList();
 
                 SaveFileDialog save = new SaveFileDialog();
@@ -183,8 +183,8 @@ namespace Converter
                     {
                         foreach (var row in groupBy.ToList())
                         {
-                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.F1, row.F2, row.F3, row.F4, row.F5, DDtoDMS(row.F6), Math.Round(row.F7, 3), row.F8, row.F9);
-                            wr.WriteLine(row.F1 + "," + row.F2 + "," + DDtoDMS(double.Parse(row.F3)) + "," + row.F4 + "," + row.F5 + "," + DDtoDMS(row.F6) + "," + Math.Round(row.F7, 3) + "," + row.F8 + "," + row.F9);
+                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.Station, row.Backsight, row.From, row.Blank, row.Target, DDtoDMS(row.HorizontalAngle), Math.Round(row.HorizontalDistance, 3), row.Vertical, row.VerticalUnit);
+                            wr.WriteLine(row.Station + "," + row.Backsight + "," + DDtoDMS(double.Parse(row.From)) + "," + row.Blank + "," + row.Target + "," + DDtoDMS(row.HorizontalAngle) + "," + Math.Round(row.HorizontalDistance, 3) + "," + row.Vertical + "," + row.VerticalUnit);
                         }
 
                     }
@@ -254,7 +254,7 @@ namespace Converter
 
                 streamReader.Close();
 
-                var ListX = new List<TField>();
+                var fieldList = new List<TField>();
 
                 foreach (var row in sectionList)
                 {
@@ -292,35 +292,35 @@ namespace Converter
                             //value
                             TField tField = new TField()
                             {
-                                F1 = arrHeader[1],
-                                F2 = arrHeader[3],
-                                F3 = arrHeader[7],
-                                F4 = "",
-                                F5 = arrData[1],
-                                F6 = Convert2DecimalAndFaceRaw(arrData[0].Equals("SS") ? arrData[4] : arrData[5], arrData[0].Equals("SS") ? arrData[5] : arrData[6]),
-                                F7 = Convert2DecimalAndCalcHDRaw(float.Parse(arrData[0].Equals("SS") ? arrData[3] : arrData[4]), arrData[0].Equals("SS") ? arrData[5] : arrData[6]),
-                                F8 = Vertical,
-                                F9 = VerticalUnit
+                                Station = arrHeader[1],
+                                Backsight = arrHeader[3],
+                                From = arrHeader[7],
+                                Blank = "",
+                                Target = arrData[1],
+                                HorizontalAngle = Convert2DecimalAndFaceRaw(arrData[0].Equals("SS") ? arrData[4] : arrData[5], arrData[0].Equals("SS") ? arrData[5] : arrData[6]),
+                                HorizontalDistance = Convert2DecimalAndCalcHDRaw(float.Parse(arrData[0].Equals("SS") ? arrData[3] : arrData[4]), arrData[0].Equals("SS") ? arrData[5] : arrData[6]),
+                                Vertical = Vertical,
+                                VerticalUnit = VerticalUnit
                             };
-                            ListX.Add(tField);
+                            fieldList.Add(tField);
                         }
                     }
                 }
 
-                var groupBy = (from g in ListX
-                               group g by new { g.F1, g.F2, g.F3, g.F5, g.F8, g.F9 }
+                var groupBy = (from g in fieldList
+                               group g by new { g.Station, g.Backsight, g.From, g.Target, g.Vertical, g.VerticalUnit }
                                into s
                                select new
                                {
-                                   s.Key.F1,
-                                   s.Key.F2,
-                                   s.Key.F3,
-                                   F4 = "",
-                                   s.Key.F5,
-                                   F6 = s.Average(a => a.F6),
-                                   F7 = s.Average(a => a.F7),
-                                   s.Key.F8,
-                                   s.Key.F9
+                                   s.Key.Station,
+                                   s.Key.Backsight,
+                                   s.Key.From,
+                                   Blank = "",
+                                   s.Key.Target,
+                                   HorizontalAngle = s.Average(a => a.HorizontalAngle),
+                                   HorizontalDistance = s.Average(a => a.HorizontalDistance),
+                                   s.Key.Vertical,
+                                   s.Key.VerticalUnit
                                }).ToList();
 
                 SaveFileDialog save = new SaveFileDialog();
@@ -333,8 +333,8 @@ namespace Converter
                     {
                         foreach (var row in groupBy.ToList())
                         {
-                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.F1, row.F2, row.F3, row.F4, row.F5, DDtoDMS(row.F6), Math.Round(row.F7, 3), row.F8, row.F9);
-                            wr.WriteLine(row.F1 + "," + row.F2 + "," + string.Format("{0:0.0000}", double.Parse(row.F3)) + "," + row.F4 + "," + row.F5 + "," + DDtoDMS(row.F6) + "," + Math.Round(row.F7, 3) + "," + row.F8 + "," + row.F9);
+                            Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.Station, row.Backsight, row.From, row.Blank, row.Target, DDtoDMS(row.HorizontalAngle), Math.Round(row.HorizontalDistance, 3), row.Vertical, row.VerticalUnit);
+                            wr.WriteLine(row.Station + "," + row.Backsight + "," + string.Format("{0:0.0000}", double.Parse(row.From)) + "," + row.Blank + "," + row.Target + "," + DDtoDMS(row.HorizontalAngle) + "," + Math.Round(row.HorizontalDistance, 3) + "," + row.Vertical + "," + row.VerticalUnit);
                         }
 
                     }
@@ -470,15 +470,15 @@ namespace Converter
 
         public class TField
         {
-            public string F1 { get; set; }
-            public string F2 { get; set; }
-            public string F3 { get; set; }
-            public string F4 { get; set; }
-            public string F5 { get; set; }
-            public float F6 { get; set; }
-            public float F7 { get; set; }
-            public string F8 { get; set; }
-            public string F9 { get; set; }
+            public string Station { get; set; }
+            public string Backsight { get; set; }
+            public string From { get; set; }
+            public string Blank { get; set; }
+            public string Target { get; set; }
+            public float HorizontalAngle { get; set; }
+            public float HorizontalDistance { get; set; }
+            public string Vertical { get; set; }
+            public string VerticalUnit { get; set; }
         }
 
         private void OpenFileDialog()
