@@ -111,22 +111,22 @@ namespace Converter
                         //Vertical
                         int HasChar = Regex.Matches(station, @"[a-zA-Z]").Count;
 
-                        string[] A = null;
+                        string[] parts = null;
                         string Vertical = "";
                         string VerticalUnit = "";
 
                         if (HasChar > 0)
                         {
-                            A = station.Split();
-                            if (A.Length > 1)
+                            parts = station.Split();
+                            if (parts.Length > 1)
                             {
-                                Vertical = A[0];
-                                VerticalUnit = A[1];
+                                Vertical = parts[0];
+                                VerticalUnit = parts[1];
                             }
                             else
                             {
                                 Vertical = "";
-                                VerticalUnit = A[0];
+                                VerticalUnit = parts[0];
                             }
                         }
 
@@ -269,21 +269,21 @@ namespace Converter
                         //Vertical
                         int HasChar = Regex.Matches(station, @"[a-zA-Z]").Count;
 
-                        string[] A = null;
+                        string[] parts = null;
                         string Vertical = "";
                         string VerticalUnit = "";
                         if (HasChar > 0)
                         {
-                            A = station.Split();
-                            if (A.Length > 1)
+                            parts = station.Split();
+                            if (parts.Length > 1)
                             {
-                                Vertical = A[0];
-                                VerticalUnit = A[1];
+                                Vertical = parts[0];
+                                VerticalUnit = parts[1];
                             }
                             else
                             {
                                 Vertical = "";
-                                VerticalUnit = A[0];
+                                VerticalUnit = parts[0];
                             }
                         }
 
@@ -361,24 +361,24 @@ namespace Converter
             return result;
         }
 
-        public float Convert2DecimalAndCalcHDRaw(float SD, string vva)
+        public float Convert2DecimalAndCalcHDRaw(float SD, string va)
         {
 
-            int b = int.Parse(GetUntilOrEmpty(vva, "."));
-            string strb = vva.Substring(b.ToString().Length + 1, 2);
-            string stra = vva.Substring(b.ToString().Length + 3, vva.Length - (b.ToString().Length + 3));
+            int degrees = int.Parse(GetUntilOrEmpty(va, "."));
+            string strMinutes = va.Substring(degrees.ToString().Length + 1, 2);
+            string strSeconds = va.Substring(degrees.ToString().Length + 3, va.Length - (degrees.ToString().Length + 3));
 
-            if (stra.Length > 2)
+            if (strSeconds.Length > 2)
             {
-                string inta = stra.Substring(0, 2);
-                if (int.Parse(stra.Substring(2, 1)) > 4)
+                string roundedSeconds = strSeconds.Substring(0, 2);
+                if (int.Parse(strSeconds.Substring(2, 1)) > 4)
                 {
-                    inta = (int.Parse(inta) + 1).ToString();
+                    roundedSeconds = (int.Parse(roundedSeconds) + 1).ToString();
                 }
-                stra = inta;
+                strSeconds = roundedSeconds;
             }
 
-            float VA = b + (float.Parse(strb) / 60) + (float.Parse(stra) / 3600);
+            float VA = degrees + (float.Parse(strMinutes) / 60) + (float.Parse(strSeconds) / 3600);
             float sinVA = SinOfDegrees(VA);
             float result = (sinVA * SD);
             result = result < 0 ? (result * -1) : result;
@@ -405,21 +405,21 @@ namespace Converter
         public float Convert2DecimalAndFaceRaw(string fwdbrg, string va)
         {
 
-            int a = int.Parse(GetUntilOrEmpty(fwdbrg, "."));
-            string strb = fwdbrg.Substring(a.ToString().Length + 1, 2);
-            string stra = fwdbrg.Substring(a.ToString().Length + 3, fwdbrg.Length - (a.ToString().Length + 3));
+            int degrees = int.Parse(GetUntilOrEmpty(fwdbrg, "."));
+            string strMinutes = fwdbrg.Substring(degrees.ToString().Length + 1, 2);
+            string strSeconds = fwdbrg.Substring(degrees.ToString().Length + 3, fwdbrg.Length - (degrees.ToString().Length + 3));
 
-            if (stra.Length > 2)
+            if (strSeconds.Length > 2)
             {
-                string inta = stra.Substring(0, 2);
-                if (int.Parse(stra.Substring(2, 1)) > 4)
+                string roundedSeconds = strSeconds.Substring(0, 2);
+                if (int.Parse(strSeconds.Substring(2, 1)) > 4)
                 {
-                    inta = (int.Parse(inta) + 1).ToString();
+                    roundedSeconds = (int.Parse(roundedSeconds) + 1).ToString();
                 }
-                stra = inta;
+                strSeconds = roundedSeconds;
             }
 
-            float fwdbrgn = a + (float.Parse(strb) / 60) + (float.Parse(stra) / 3600);
+            float fwdbrgn = degrees + (float.Parse(strMinutes) / 60) + (float.Parse(strSeconds) / 3600);
             if (float.Parse(va) >= 180 && float.Parse(va) <= 360)
             {
                 fwdbrgn = fwdbrgn - 180;
