@@ -181,7 +181,7 @@ namespace Converter
                 {
                     using (StreamWriter wr = new StreamWriter(save.FileName, false))
                     {
-                        foreach (var row in groupBy.ToList())
+                        foreach (var row in groupBy)
                         {
                             Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.Station, row.Backsight, row.From, row.Blank, row.Target, DDtoDMS(row.HorizontalAngle), Math.Round(row.HorizontalDistance, 3), row.Vertical, row.VerticalUnit);
                             wr.WriteLine(row.Station + "," + row.Backsight + "," + DDtoDMS(double.Parse(row.From)) + "," + row.Blank + "," + row.Target + "," + DDtoDMS(row.HorizontalAngle) + "," + Math.Round(row.HorizontalDistance, 3) + "," + row.Vertical + "," + row.VerticalUnit);
@@ -331,7 +331,7 @@ namespace Converter
                 {
                     using (StreamWriter wr = new StreamWriter(save.FileName, false))
                     {
-                        foreach (var row in groupBy.ToList())
+                        foreach (var row in groupBy)
                         {
                             Console.WriteLine("{0},{1},{2},{3},{4},{5},{6},{7},{8},", row.Station, row.Backsight, row.From, row.Blank, row.Target, DDtoDMS(row.HorizontalAngle), Math.Round(row.HorizontalDistance, 3), row.Vertical, row.VerticalUnit);
                             wr.WriteLine(row.Station + "," + row.Backsight + "," + string.Format("{0:0.0000}", double.Parse(row.From)) + "," + row.Blank + "," + row.Target + "," + DDtoDMS(row.HorizontalAngle) + "," + Math.Round(row.HorizontalDistance, 3) + "," + row.Vertical + "," + row.VerticalUnit);
@@ -459,12 +459,11 @@ namespace Converter
             coordinate = coordinate * 60;
             double intSeconds = Math.Round(coordinate);
 
-            char padingCharDegrees; char.TryParse("0", out padingCharDegrees);
             if (intSeconds >= 60) { intMinutes++; intSeconds = 0; }
             if (intMinutes >= 60) { intDegrees++; intMinutes = 0; }
             string sDegrees = intDegrees.ToString();
-            string sMinutes = intMinutes.ToString().PadLeft(2, padingCharDegrees);
-            string sSeconds = intSeconds.ToString().PadLeft(2, padingCharDegrees);
+            string sMinutes = intMinutes.ToString().PadLeft(2, '0');
+            string sSeconds = intSeconds.ToString().PadLeft(2, '0');
             return String.Format(@"{0}.{1}{2}", sDegrees, sMinutes, sSeconds);
         }
 
